@@ -52,7 +52,7 @@ namespace UninstallTransfer
             DTC_Directory = FindRegistryKeys(RegistryLocation, "DTC_Directory");
             DTC_Directory0 = FindRegistryKeys(RegistryLocation, "DTC_Directory0");
             DTC_Directory2 = FindRegistryKeys(RegistryLocation, "DTC_Directory2");
-            InstallDir = FindRegistryKeys(RegistryLocation + "\\InstallDir", "");
+            InstallDir = FindRegistryKeys(RegistryLocation + "\\InstallDir", "") ?? InstallDir;
 
 
             check(DTC_Directory0);
@@ -127,7 +127,7 @@ namespace UninstallTransfer
                     try
                     {
                         //value found
-                        return (string)_registryKey.GetValue(KeyName.ToUpper());
+                        return (string)_registryKey.GetValue(value);
                     }
                     catch (Exception)
                     { return null; }
@@ -176,8 +176,7 @@ namespace UninstallTransfer
         //Deletes folders and sub-data
         private static void DirectoryDelete(string sourceDirName, bool deleteSubDirs)
         {
-            DirectoryInfo dir = new DirectoryInfo(sourceDirName);
-            if (dir.Exists)
+            if (Directory.Exists(sourceDirName))
             {
                 try
                 {
