@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -10,6 +11,7 @@ namespace UninstallTransfer
     {
         const string StartMenu = "C:\\ProgramData\\Microsoft\\Windows\\Start Menu\\Programs\\";
         const string Shortcut = "C:\\users\\Public\\Desktop\\QuickScan.lnk";
+        const string Locked = "C:\\users\\Public\\Desktop\\SmartCard Reader.lnk";
 
         static Form1Tests()
         {
@@ -55,8 +57,13 @@ namespace UninstallTransfer
             Directory.CreateDirectory(StartMenu + "BELROLIO Digital");
             File.WriteAllText(Shortcut, "");
             File.WriteAllText("unrelated.txt", "");
+            //a shortcut the user has no right to delete, even as root
+            File.WriteAllText(Locked, "");
+            Process.Start("chattr", "+i \"" + Locked + "\"").WaitForExit();
 
             RunProgram();
+
+            Process.Start("chattr", "-i \"" + Locked + "\"").WaitForExit();
 
             Assert.False(Directory.Exists(install));
             Assert.False(Directory.Exists(StartMenu + "Disc-Check"));

@@ -197,7 +197,7 @@ namespace UninstallTransfer
                 {
                     System.IO.File.Delete(sourceDirName+fileName);
                 }
-                catch (IOException e)
+                catch (Exception e)
                 {
                     MessageBox.Show(e.Message);
                 }
