@@ -137,8 +137,7 @@ namespace UninstallTransfer
             //We need to search through all of the current sub keys because 64bit systems like to destroy things.
 
             //create an array of sub-keys in the given location
-            string[] s = _registryKey.GetSubKeyNames();
-            foreach (string sub in s)
+            foreach (string sub in _registryKey.GetSubKeyNames())
             {
                 //search through all sub-sub-keys
                 string path = FindRegistryKeys(regloc + "\\" + sub, KeyName);
